@@ -100,6 +100,7 @@ namespace UnityEngine
         public Transform transform => gameObject.transform;
 
         public T GetComponent<T>() => gameObject.GetComponent<T>();
+        public override string ToString() => gameObject.name + " (" + GetType().Name + ")";
 
         public T GetComponentInParent<T>()
         {

@@ -30,31 +30,12 @@ public class MeleeTests
         }
     }
 
-    private static SosigLink Link(Vector3 position)
-    {
-        GameObject go = new GameObject("link");
-        go.transform.position = position;
-        go.AddComponent<Rigidbody>();
-        go.AddComponent<SphereCollider>().radius = 0.05f;
-        SosigLink link = go.AddComponent<SosigLink>();
-        link.S = go.AddComponent<Sosig>();
-        link.J = go.AddComponent<Joint>();
-        return link;
-    }
-
     private SosigLink ImproveJointedInto(SosigLink link)
     {
         Improve();
         m_weapon.MP.JointedTo = link;
         return link;
     }
-
-    private static Collision Hit(SosigLink link, Vector3 relativeVelocity) => new Collision
-    {
-        relativeVelocity = relativeVelocity,
-        contacts = new[] { new ContactPoint { point = link.transform.position, normal = new Vector3(0, 0, -1) } },
-        collider = link.GetComponent<Collider>()
-    };
 
     [Fact]
     public void AwakeTunesStabThresholdsOnlyWhenWeaponCanStab()
@@ -64,7 +45,9 @@ public class MeleeTests
         Assert.Equal(0.6f, m_weapon.MP.StabVelocityRequirement);
 
         MeleeParams cannotStab = new MeleeParams { IsMeleeWeapon = true, StabAngularThreshold = 10f };
-        new GameObject("club").AddComponent<FVRPhysicalObject>().MP = cannotStab;
+        GameObject club = new GameObject("club");
+        club.AddComponent<FVRPhysicalObject>().MP = cannotStab;
+        club.AddComponent<MeleeImprovement>();
         Assert.Equal(10f, cannotStab.StabAngularThreshold);
     }
 
@@ -90,13 +73,13 @@ public class MeleeTests
     public void HitStopDampsHoldsAndRecovers()
     {
         MeleeImprovement melee = Improve();
-        SosigLink wall = Link(new Vector3(5, 0, 0));
+        SosigLink wall = Scene.Link("link", new Vector3(5, 0, 0));
         m_rb.velocity = new Vector3(2, 0, 0);
 
-        melee.OnCollisionEnter(Hit(wall, new Vector3(0, 0, -0.3f)));
+        melee.OnCollisionEnter(Scene.Hit(wall, new Vector3(0, 0, -0.3f)));
         Assert.Equal(2f, m_rb.velocity.x);
 
-        melee.OnCollisionEnter(Hit(wall, new Vector3(0, 0, -0.4f)));
+        melee.OnCollisionEnter(Scene.Hit(wall, new Vector3(0, 0, -0.4f)));
         Assert.Equal(0.7f, m_rb.velocity.x, 4);
         Tick(3);
         Assert.Equal(0.15f, m_weapon.MoveIntensity);
@@ -111,7 +94,7 @@ public class MeleeTests
     [Fact]
     public void SidewaysDragCutsThenTearsLinkOut()
     {
-        SosigLink link = ImproveJointedInto(Link(new Vector3(0, 0, 0.5f)));
+        SosigLink link = ImproveJointedInto(Scene.Link("link", new Vector3(0, 0, 0.5f)));
         m_hand.Velocity = new Vector3(1, 0, 0.5f);
 
         Tick();
@@ -130,7 +113,7 @@ public class MeleeTests
     [Fact]
     public void DragAlongAxisOrInterruptedByLettingGoDoesNotTear()
     {
-        SosigLink link = ImproveJointedInto(Link(new Vector3(0, 0, 0.5f)));
+        SosigLink link = ImproveJointedInto(Scene.Link("link", new Vector3(0, 0, 0.5f)));
         m_hand.Velocity = new Vector3(0, 0, 2);
         Tick(20);
         Assert.Empty(link.DamageTaken);
@@ -149,9 +132,9 @@ public class MeleeTests
     public void TearExplodesLinkWithoutJointOrWhenSosigCannotBeSevered()
     {
         Improve();
-        SosigLink noJoint = Link(new Vector3(0, 0, 0.5f));
+        SosigLink noJoint = Scene.Link("link", new Vector3(0, 0, 0.5f));
         noJoint.J = null;
-        SosigLink unseverable = Link(new Vector3(0, 0, 0.5f));
+        SosigLink unseverable = Scene.Link("link", new Vector3(0, 0, 0.5f));
         unseverable.S.CanBeSevered = false;
         m_hand.Velocity = new Vector3(1, 0, 0);
         foreach (SosigLink link in new[] { noJoint, unseverable })
@@ -173,7 +156,7 @@ public class MeleeTests
         Tick();
         Assert.Equal(0.3f, m_rb.velocity.x);
 
-        Link(new Vector3(10, 0, 0.12f));
+        Scene.Link("link", new Vector3(10, 0, 0.12f));
         Tick();
         Assert.Equal(0.21f, m_rb.velocity.x, 4);
         Assert.Equal(1.5f, m_rb.velocity.z, 4);
@@ -184,13 +167,13 @@ public class MeleeTests
     {
         m_weapon.MP.BaseDamageBCP = new Vector3(1, 0.2f, 0.2f);
         MeleeImprovement melee = Improve();
-        SosigLink link = Link(new Vector3(0, 0, 0.5f));
+        SosigLink link = Scene.Link("link", new Vector3(0, 0, 0.5f));
 
-        melee.OnCollisionEnter(Hit(link, new Vector3(-1.5f, 0, 0)));
+        melee.OnCollisionEnter(Scene.Hit(link, new Vector3(-1.5f, 0, 0)));
         Assert.Equal(72f, link.DamageTaken.Last().Dam_Blunt, 3);
         Assert.Equal(0f, link.S.StaggeredFor);
 
-        melee.OnCollisionEnter(Hit(link, new Vector3(-3, 0, 0)));
+        melee.OnCollisionEnter(Scene.Hit(link, new Vector3(-3, 0, 0)));
         Assert.Equal(144f, link.DamageTaken.Last().Dam_Blunt, 3);
         Assert.Equal(0.6f, link.S.StaggeredFor);
         Assert.Equal(55f, m_hand.Vibration.LastFrequency);
@@ -204,13 +187,13 @@ public class MeleeTests
         edge.transform.forward = new Vector3(0, 0.6f, 0.8f);
         m_weapon.MP.HighDamageVectors.Add(edge.transform);
         MeleeImprovement melee = Improve();
-        SosigLink link = Link(new Vector3(0, 0, 0.5f));
+        SosigLink link = Scene.Link("link", new Vector3(0, 0, 0.5f));
 
-        melee.OnCollisionEnter(Hit(link, new Vector3(-4, 0, 0)));
+        melee.OnCollisionEnter(Scene.Hit(link, new Vector3(-4, 0, 0)));
         Assert.Empty(link.DamageTaken);
         Assert.Equal(150f, m_hand.Vibration.LastFrequency);
 
-        melee.OnCollisionEnter(Hit(link, new Vector3(0, 0, -4)));
+        melee.OnCollisionEnter(Scene.Hit(link, new Vector3(0, 0, -4)));
         Assert.Equal(392f, link.DamageTaken.Single().Dam_Cutting, 2);
     }
 }
