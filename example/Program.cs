@@ -42,7 +42,7 @@ bayonet.gameObject.SendMessage("FixedUpdate");
 Console.WriteLine($"Stab assist toward the link: velocity {hand.Velocity} -> {bayonetRB.velocity}");
 
 melee.OnCollisionEnter(Scene.Hit(torso, new Vector3(0, 0, -4)));
-Console.WriteLine($"Edge strike: velocity {bayonetRB.velocity}, intensities {bayonet.MoveIntensity}/{bayonet.RotIntensity}");
+Console.WriteLine($"Edge strike: cutting damage {torso.DamageTaken[0].Dam_Cutting:F1}, velocity damped to {bayonetRB.velocity}");
 
 hand.Velocity = Vector3.zero;
 int ticks = 0;

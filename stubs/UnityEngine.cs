@@ -167,7 +167,7 @@ namespace UnityEngine
         public SphereCollider() { Scene.Add(this); }
     }
 
-    public enum QueryTriggerInteraction { UseGlobal, Ignore, Collide }
+    public enum QueryTriggerInteraction { Ignore }
 
     public struct RaycastHit
     {
