@@ -56,11 +56,11 @@ while (bayonet.MoveIntensity != 1f || bayonet.RotIntensity != 1f);
 
 bayonet.MP.JointedTo = torso;
 hand.Velocity = new Vector3(0.6f, 0, 0);
-for (ticks = 1; bayonet.MP.IsJointedToObject; ticks++)
+for (ticks = 0; bayonet.MP.IsJointedToObject; ticks++)
 {
     bayonet.gameObject.SendMessage("FixedUpdate");
 }
-Console.WriteLine($"Drag: torn after {ticks - 1} ticks, severed {torso.Severed}, jointed {bayonet.MP.IsJointedToObject}");
+Console.WriteLine($"Drag: torn after {ticks} ticks, severed {torso.Severed}, jointed {bayonet.MP.IsJointedToObject}");
 
 // 3. A held blunt weapon strikes a link at 3 m/s.
 FVRPhysicalObject club = new GameObject("club").AddComponent<FVRPhysicalObject>();
