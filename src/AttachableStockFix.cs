@@ -97,8 +97,11 @@ public class AttachableStockFix : MonoBehaviour
         }
         else
         {
-            // Read at capture time, so a stock attachment already mounted at that moment would be
-            // saved as the base stock.
+            // A mounted stock attachment holds StockPos, so capture waits until none is mounted.
+            if (HasMountedStockAttachment())
+            {
+                return;
+            }
             m_savedBaseStockPos = m_firearm.StockPos;
         }
 
