@@ -1,5 +1,5 @@
-// Plain stand-in for the game's API that the scripts call. Each call leaves its effect where a
-// caller can read it and prints one line saying what happened.
+// Plain stand-in for the game's API that the scripts call. Each call prints one line saying what
+// happened, and keeps what the tests check where they can read it.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -8,14 +8,12 @@ namespace FistVR
     public class AudioEvent
     {
         public string Name = "sound";
-        public int Plays;
     }
 
     public static class SM
     {
         public static void PlayGenericSound(AudioEvent audioEvent, Vector3 position)
         {
-            audioEvent.Plays++;
             Debug.Log("[SM] played " + audioEvent.Name + " at " + position);
         }
     }
@@ -33,14 +31,11 @@ namespace FistVR
 
     public class HandVibration
     {
-        public int Pulses;
-        public float LastFrequency, LastAmplitude;
+        public float LastFrequency;
 
         public void Execute(float delay, float duration, float frequency, float amplitude, string source)
         {
-            Pulses++;
             LastFrequency = frequency;
-            LastAmplitude = amplitude;
             Debug.Log($"[Haptics] {source} pulse {frequency:F0} Hz x {amplitude:F2} for {duration:F3} s");
         }
     }
